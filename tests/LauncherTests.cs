@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using BellaRia;
 using Xunit;
 
@@ -8,6 +9,11 @@ namespace Launcher.Tests
 {
     public class LauncherTests
     {
+        private static string StubsDir([CallerFilePath] string testFile = "")
+        {
+            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(testFile), "..", "stubs"));
+        }
+
         [Fact]
         public void GameDirIsAHiddenFolderInHome()
         {
@@ -33,6 +39,27 @@ namespace Launcher.Tests
             }
             var desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
             Assert.Equal(desktop + @"\BellaRia.lnk", Shortcuts.GetDesktopShortcutAddress());
+        }
+
+        [Fact]
+        public void FirewallRuleIsAddedOnlyOnceWithoutQuotes()
+        {
+            var rules = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".rules");
+            Environment.SetEnvironmentVariable("NETSH_RULES", rules);
+            Environment.SetEnvironmentVariable("PATH", StubsDir() + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            var program = GameDir.GetGameDir("Obnovik") + @"\game\server.exe";
+            try
+            {
+                Firewall.AllowFirewall("\"" + program + "\"", "\"Game Server\"");
+                Assert.Equal(new[] { "Game Server\t" + program }, File.ReadAllLines(rules));
+
+                Firewall.AllowFirewall("\"" + program + "\"", "\"Game Server\"");
+                Assert.Single(File.ReadAllLines(rules));
+            }
+            finally
+            {
+                File.Delete(rules);
+            }
         }
     }
 }
