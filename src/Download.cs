@@ -176,6 +176,7 @@ namespace BellaRia
             Application.Current.Dispatcher.Invoke(delegate {
                 if (Application.Current.MainWindow != null) Application.Current.MainWindow.Hide();
             });
+            while (startInfo.StandardOutput.ReadLine() != null) { }
             startInfo.WaitForExit();
             
             Environment.Exit(0);
@@ -222,6 +223,11 @@ namespace BellaRia
 
         private static void client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            if (e.Error != null || e.Cancelled)
+            {
+                _info.Text = "Download failed";
+                return;
+            }
             MainWindow.GetInstance().CheckLogo();
             DownloadOne();
         }
