@@ -26,7 +26,7 @@ namespace BellaRia
         private static TextBlock _info;
         private static ProgressBar _progressBar;
 
-        public static async void _checkUpdate(TextBlock info, ProgressBar progressBar, DownloadProgressChangedEventHandler progress)
+        public static async void CheckUpdate(TextBlock info, ProgressBar progressBar, DownloadProgressChangedEventHandler progress)
         {
             _progress = progress;
             _info = info;
@@ -207,7 +207,7 @@ namespace BellaRia
 
                 Console.Out.WriteLineAsync("Downloading " + file.GetName());
 
-                _DownloadFile(file.GetUrl() + file.GetName(), locationName + file.GetName(), _progress);
+                DownloadFile(file.GetUrl() + file.GetName(), locationName + file.GetName(), _progress);
                 return;
 
             }
@@ -232,7 +232,7 @@ namespace BellaRia
             DownloadOne();
         }
 
-        static private void _DownloadFile(String url, string file, DownloadProgressChangedEventHandler progress)
+        static private void DownloadFile(String url, string file, DownloadProgressChangedEventHandler progress)
         {
             using (WebClient client = new WebClient())
             {

@@ -25,7 +25,7 @@ namespace BellaRia
                 args.Cancel = true;
             };
 
-            Download._checkUpdate(Info, Progress, worker_ProgressChanged);
+            Download.CheckUpdate(Info, Progress, worker_ProgressChanged);
         }
 
         private void worker_ProgressChanged(object sender, DownloadProgressChangedEventArgs e)
