@@ -17,7 +17,7 @@ namespace BellaRia
 
     public static class Download
     {
-        private const String Init = "https://www.obnovik.example/launcher/installer/index.php";
+        private const String FileListUrl = "https://www.obnovik.example/launcher/installer/index.php";
         private static readonly HttpClient Client = new HttpClient();
         private static readonly ArrayList FilesToDownload = new ArrayList();
         private static readonly ArrayList FilesToUnzip = new ArrayList();
@@ -34,16 +34,14 @@ namespace BellaRia
             try
             {
                 bool osIsWindows = Environment.OSVersion.Platform != PlatformID.Unix && Environment.OSVersion.Platform != PlatformID.MacOSX;
-                string[] files = (await (await Client.GetAsync(Init + (osIsWindows ? "?bits=" + (Environment.Is64BitOperatingSystem ? 64 : 32) : ""))).Content.ReadAsStringAsync()).Split('\r');
+                string[] files = (await (await Client.GetAsync(FileListUrl + (osIsWindows ? "?bits=" + (Environment.Is64BitOperatingSystem ? 64 : 32) : ""))).Content.ReadAsStringAsync()).Split('\r');
 
-                string platformName;
+                var bootstrapDir = GameDir.GetGameDir("Obnovik") + @"\launcher\bootstrap\";
 
-                platformName = GameDir.GetGameDir("Obnovik") + @"\launcher\bootstrap\";
-
-                Directory.CreateDirectory(platformName);
-                var fileEntries = Directory.GetFiles(platformName);
-                Directory.CreateDirectory(platformName + @"temp\");
-                fileEntries = fileEntries.Concat(Directory.GetFiles(platformName + @"temp\")).ToArray();
+                Directory.CreateDirectory(bootstrapDir);
+                var fileEntries = Directory.GetFiles(bootstrapDir);
+                Directory.CreateDirectory(bootstrapDir + @"temp\");
+                fileEntries = fileEntries.Concat(Directory.GetFiles(bootstrapDir + @"temp\")).ToArray();
 
                 progressBar.Maximum = 0;
 
@@ -59,7 +57,7 @@ namespace BellaRia
 
                         continue;
                     }
-                    var path = parts[0];
+                    var url = parts[0];
                     var name = parts[1];
                     var expectedHash = parts[2];
                     var size = long.Parse(parts[3]);
@@ -71,7 +69,7 @@ namespace BellaRia
 
                     if (name.Contains(".zip"))
                     {
-                        FilesToUnzip.Add(new ObnovikFile(path, name, size));
+                        FilesToUnzip.Add(new ObnovikFile(url, name, size));
                     }
 
                     bool download = true;
@@ -93,11 +91,11 @@ namespace BellaRia
 
                     if (!download) continue;
 
-                    FilesToDownload.Add(new ObnovikFile(path, name, size));
+                    FilesToDownload.Add(new ObnovikFile(url, name, size));
                     progressBar.Maximum += size;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // ignored
             }
@@ -115,13 +113,13 @@ namespace BellaRia
 
         static void Unzip(IEnumerable filesToExtract)
         {
-            var platformName = GameDir.GetGameDir("Obnovik") + @"\launcher\bootstrap\temp\";
+            var tempDir = GameDir.GetGameDir("Obnovik") + @"\launcher\bootstrap\temp\";
 
-            Directory.CreateDirectory(platformName);
+            Directory.CreateDirectory(tempDir);
 
             foreach (ObnovikFile file in filesToExtract)
             {
-                var loc = platformName + file.GetName();
+                var loc = tempDir + file.GetName();
                 String origdir = GameDir.GetGameDir("Obnovik") + @"\launcher\bootstrap\jre";
                 String newdir = GameDir.GetGameDir("Obnovik") + @"\launcher\bootstrap\" + file.GetName().Replace("-x64.zip", "-64").Replace("-x32.zip", "-32");
                 
@@ -155,7 +153,7 @@ namespace BellaRia
             Shortcuts.CreateShortcut(Environment.ExpandEnvironmentVariables("%HOMEDRIVE%%HOMEPATH%") + @"\AppData\Roaming\Microsoft\Windows\Start Menu\Programs\BellaRia.lnk");
 
 
-            var startInfo = new Process {
+            var updater = new Process {
                 EnableRaisingEvents = false,
                 StartInfo = {
                 WorkingDirectory = GameDir.GetGameDir("Obnovik"),
@@ -164,10 +162,10 @@ namespace BellaRia
                 UseShellExecute = false,
                 RedirectStandardOutput = true
             }};
-            startInfo.Start();
-            while (!startInfo.StandardOutput.EndOfStream)
+            updater.Start();
+            while (!updater.StandardOutput.EndOfStream)
             {
-                if (startInfo.StandardOutput.ReadLine() != "")
+                if (updater.StandardOutput.ReadLine() != "")
                 {
                     break;
                 }
@@ -176,8 +174,8 @@ namespace BellaRia
             Application.Current.Dispatcher.Invoke(delegate {
                 if (Application.Current.MainWindow != null) Application.Current.MainWindow.Hide();
             });
-            while (startInfo.StandardOutput.ReadLine() != null) { }
-            startInfo.WaitForExit();
+            while (updater.StandardOutput.ReadLine() != null) { }
+            updater.WaitForExit();
             
             Environment.Exit(0);
         }
