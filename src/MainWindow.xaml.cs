@@ -11,8 +11,8 @@ namespace BellaRia
     public partial class MainWindow : Window
     {
         private static MainWindow _instance;
-        private long _lastSize;
-        private double _constValue;
+        private long _lastBytesReceived;
+        private double _finishedBytes;
                
         public MainWindow()
         {
@@ -25,17 +25,17 @@ namespace BellaRia
                 args.Cancel = true;
             };
 
-            Download.CheckUpdate(Info, Progress, worker_ProgressChanged);
+            Download.CheckUpdate(Info, Progress, client_DownloadProgressChanged);
         }
 
-        private void worker_ProgressChanged(object sender, DownloadProgressChangedEventArgs e)
+        private void client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            if (e.BytesReceived < this._lastSize)
+            if (e.BytesReceived < this._lastBytesReceived)
             {
-                _constValue = Progress.Value;
+                _finishedBytes = Progress.Value;
             }
-            Progress.Value = this._constValue + e.BytesReceived;
-            this._lastSize = e.BytesReceived;
+            Progress.Value = this._finishedBytes + e.BytesReceived;
+            this._lastBytesReceived = e.BytesReceived;
         }
 
         public static MainWindow GetInstance()
