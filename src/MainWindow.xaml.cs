@@ -56,7 +56,7 @@ namespace BellaRia
                     imageSource.CacheOption = BitmapCacheOption.OnLoad;
                     imageSource.StreamSource = stream;
                     imageSource.EndInit();
-                    Background.Source = imageSource;
+                    Logo.Source = imageSource;
                 }
             }
             catch (Exception)
